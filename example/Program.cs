@@ -36,6 +36,13 @@ class Program
         pIntegra("MSRTV", "RTVCOD", (DataRow dr, out string s) => cPrimavera.pVisitas(dr, dtVIS, drSalesman, dtMVD, dtMTV, 1, srv_database, sVersion, out s));
         pIntegra("MSAGD", "AGDSTP", (DataRow dr, out string s) => cPrimavera.pAgenda(dr, drSalesman, srv_database, sVersion, out s));
         pIntegra("MSDPS", "DPSNUM", (DataRow dr, out string s) => cPrimavera.pDocDespesa(dr, drSalesman, srv_database, sVersion, out s));
+        pIntegra("MSREC", "RECNUM", (DataRow dr, out string s) =>
+        {
+            DataRow[] dtPag = cDatabase.dsDatabase.Tables["MSPAG"].Rows.Cast<DataRow>().Where(drPag => drPag["PAGNUM"].ToString() == dr["RECNUM"].ToString()).ToArray();
+            return dr["RECTIP"].ToString() == "T"
+                ? cPrimavera.pDocTesourariaTrans(new Interop.GcpBE900.GcpBEDocumentoTransf(), dr, dtPag, drSalesman, out s)
+                : cPrimavera.pDocTesouraria(new Interop.GcpBE900.GcpBEDocumentoLiq(), dr, dtPag, drSalesman, out s);
+        });
 
         cPrimavera.pDisposeAPI();
         return 0;

@@ -19,8 +19,9 @@ namespace MSSPrimavera9
 
         // A salesman's receipt (MSREC) with the pending documents it pays (MSPAG), written in one
         // transaction into the list given: the settlements or the transfers.
-        private static bool pDocTesourariaGrava(dynamic mDoc, dynamic objLista, DataRow dtCab, DataRow[] dtPag, out string sMsg)
+        private static bool pDocTesourariaGrava<T>(T mDocLiq, dynamic objLista, DataRow dtCab, DataRow[] dtPag, out string sMsg)
         {
+            dynamic mDoc = mDocLiq;
             sMsg = "";
             try
             {
@@ -39,9 +40,9 @@ namespace MSSPrimavera9
                 mDoc.set_Moeda(PrimaveraApp.Contexto.MoedaBase);
 
                 foreach (DataRow drPag in dtPag)
-                    objLista.AdicionaLinha(ref mDoc, sFilial, "V", drPag["PAGTDC"].ToString(), drPag["PAGSER"].ToString(),
+                    objLista.AdicionaLinha(ref mDocLiq, sFilial, "V", drPag["PAGTDC"].ToString(), drPag["PAGSER"].ToString(),
                                        cConversions.sysStringToInt(drPag["PAGNDC"].ToString()), 1, "PEN", 0, cConversions.sysStringToDouble(drPag["PAGVLR"].ToString()), 0, 0);
-                objLista.Actualiza(mDoc, "", false, false, false);
+                objLista.Actualiza(mDocLiq, "", false, false, false);
                 PrimaveraApp.TerminaTransaccao();
             }
             catch (Exception ex)
