@@ -466,8 +466,8 @@ namespace MSSPrimavera9
                     objLNot.set_ID(PrimaveraApp.DSO.Plat.FuncoesGlobais.CriaGuid(true));
                     objLNot.set_DataCriacao(System.DateTime.Now);
                     objLNots.Insere(ref objLNot);
-                    objCnt.set_LinhasNota(objLNots);
                 }
+                objCnt.set_LinhasNota(objLNots);
 
                 Interop.StdBE900.StdBECampos objCpUser = (Interop.StdBE900.StdBECampos)Activator.CreateInstance(Type.GetTypeFromCLSID(new Guid("85053DDA-5A04-42DD-A8E9-6A5A68C8D593")));
                 Interop.StdBE900.StdBECampos objCpUserDef = (Interop.StdBE900.StdBECampos)Activator.CreateInstance(Type.GetTypeFromCLSID(new Guid("85053DDA-5A04-42DD-A8E9-6A5A68C8D593")));
@@ -1065,7 +1065,7 @@ namespace MSSPrimavera9
                 // success without writing anything.
                 if (dtAGD["AGDPRS"].ToString() == "A")
                 {
-                    if (cDatabase.pGetParValue("CFGIntegraAGDAuto ") == "1" && cDatabase.pGetParValue("CFGAGDAutoERPCode") != "")
+                    if (cDatabase.pGetParValue("CFGIntegraAGDAuto") == "1" && cDatabase.pGetParValue("CFGAGDAutoERPCode") != "")
                     {
                         sNTActERP = cDatabase.pGetParValue("CFGAGDAutoERPCode");
                     }

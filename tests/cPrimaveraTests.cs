@@ -67,6 +67,13 @@ public class cPrimaveraTests : cTeste
     }
 
     [Fact]
+    public void pContactos_KeepsTheHobbyNoteOfAContactWithoutObservations()
+    {
+        Assert.True(cPrimavera.pContactos(pRow("CNT", sCNT, "CID=6F9619FF-8B86-D011-B42D-00C04FC964FF", "CLI=C001", "NOM=Rui", "HOB=Pesca"), drSalesman, srv_database, "9", out sMsg), sMsg);
+        Assert.Equal(new object[] { "HOBBY", "Pesca" }, new[] { "Resumo", "Descricao" }.Select(s => Erp.CRM.Contactos.Registos.Values.Single().get_LinhasNota().Single()[s]));
+    }
+
+    [Fact]
     public void pVisitas_CreatesTheActivityTypeAndDescribesTheAnswers()
     {
         DataTable dtMTV = pTable("MTV", "COD TER DSC ORD TIP");
@@ -103,6 +110,20 @@ public class cPrimaveraTests : cTeste
 
         Assert.True(cPrimavera.pAgenda(pRow("AGD", sAGD, "TIP=VIS", "DSC=Visitar", "ACL=1|E", "STP=" + objActv["ID"], "OBS=Feito", "STS=S"), drSalesman, srv_database, "9", out sMsg), sMsg);
         Assert.Equal(new object[] { "Feito", "1" }, new[] { "Descricao", "Estado" }.Select(s => Erp.CRM.Actividades.Registos.Values.Single()[s]));
+    }
+
+    [Theory]
+    [InlineData("1", true)]
+    [InlineData("0", false)]
+    public void pAgenda_IntegratesAutomaticEntriesOnlyWhenTheOptionIsOn(string sIntegraAuto, bool bEscrita)
+    {
+        pCfg("CFGIntegraAGDAuto", sIntegraAuto);
+        pCfg("CFGAGDAutoERPCode", "AUTO");
+        CrmBETipoActividade objTipo = new CrmBETipoActividade();
+        objTipo.set_TipoActividade("AUTO");
+        Erp.CRM.TiposActividade.Actualiza(objTipo);
+        Assert.True(cPrimavera.pAgenda(pRow("AGD", sAGD, "PRS=A", "TIP=VIS", "DSC=Seguimento", "DTI=20261220"), drSalesman, srv_database, "9", out sMsg), sMsg);
+        Assert.Equal(bEscrita ? new object[] { objTipo.get_ID() } : new object[0], Erp.CRM.Actividades.Registos.Values.Select(a => a["IDTipoActividade"]));
     }
 
     [Fact]
