@@ -43,6 +43,13 @@ namespace Interop.StdBE900
         public override string ToString() { return string.Join(", ", Valores.Select(kv => kv.Key + "=" + Formata(kv.Value))); }
     }
 
+    // The ERP's collections: items inserted by reference, and all removed at once.
+    public class cColeccao<T> : List<T>
+    {
+        public void Insere(ref T objItem) { Add(objItem); }
+        public void RemoveTodos() { Clear(); }
+    }
+
     [Guid("2AD406AA-DFD1-446F-8580-D529DF14683E")]
     public class StdBECampo
     {
@@ -54,11 +61,9 @@ namespace Interop.StdBE900
     }
 
     [Guid("85053DDA-5A04-42DD-A8E9-6A5A68C8D593")]
-    public class StdBECampos : List<StdBECampo>
+    public class StdBECampos : cColeccao<StdBECampo>
     {
         public int NumItens { get { return Count; } }
-
-        public void Insere(ref StdBECampo objCampo) { Add(objCampo); }
     }
 }
 
@@ -227,11 +232,7 @@ namespace Interop.CrmBE900
     }
 
     [Guid("C4D033BC-B55A-4896-8AA3-266E7C32A519")]
-    public class CrmBELinhasContactoEntidade : List<CrmBELinhaContactoEntidade>
-    {
-        public void Insere(ref CrmBELinhaContactoEntidade objLinha) { Add(objLinha); }
-        public void RemoveTodos() { Clear(); }
-    }
+    public class CrmBELinhasContactoEntidade : cColeccao<CrmBELinhaContactoEntidade> { }
 
     [Guid("FF31C77F-4748-4504-A141-0EB7C40DDBCD")]
     public class CrmBELinhaContactoEntidade : cEntidade
@@ -246,11 +247,7 @@ namespace Interop.CrmBE900
     }
 
     [Guid("06D27C63-7BA9-495F-BD8D-FDD62B59452E")]
-    public class CrmBELinhasContactoNota : List<CrmBELinhaContactoNota>
-    {
-        public void Insere(ref CrmBELinhaContactoNota objLinha) { Add(objLinha); }
-        public void RemoveTodos() { Clear(); }
-    }
+    public class CrmBELinhasContactoNota : cColeccao<CrmBELinhaContactoNota> { }
 
     [Guid("88BABB8E-6016-456C-8B89-D776EAB721F6")]
     public class CrmBELinhaContactoNota : cEntidade
