@@ -471,6 +471,7 @@ namespace MSSPrimavera9
 
                 Interop.StdBE900.StdBECampos objCpUser = (Interop.StdBE900.StdBECampos)Activator.CreateInstance(Type.GetTypeFromCLSID(new Guid("85053DDA-5A04-42DD-A8E9-6A5A68C8D593")));
                 Interop.StdBE900.StdBECampos objCpUserDef = (Interop.StdBE900.StdBECampos)Activator.CreateInstance(Type.GetTypeFromCLSID(new Guid("85053DDA-5A04-42DD-A8E9-6A5A68C8D593")));
+                objCpUserDef = objCnt.get_CamposUtil();
                 if (PreencheCamposUtilizador(dtCNT, ref objCpUser, objCpUserDef, "CNT", srv_database, sMSSProductVersion,out sMsg))
                 {
                     if (objCpUser.NumItens > 0)

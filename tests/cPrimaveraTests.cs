@@ -54,9 +54,10 @@ public class cPrimaveraTests : cTeste
     }
 
     [Fact]
-    public void pContactos_RebuildsTheIDAndWritesCodeNotesAndBirthday()
+    public void pContactos_RebuildsTheIDAndWritesCodeNotesBirthdayAndUserFields()
     {
-        Assert.True(cPrimavera.pContactos(pRow("CNT", sCNT, "CID=A1B2C3D4E5F6G7H8I9J0K1", "CLI=CLI001", "NOM=Ana Carolina", "ANI=0315", "OBS=De manha"), drSalesman, srv_database, "9", out sMsg), sMsg);
+        pMap("CNT", "U01", "Contactos.CDU_DataAbertura");
+        Assert.True(cPrimavera.pContactos(pRow("CNT", sCNT, "CID=A1B2C3D4E5F6G7H8I9J0K1", "CLI=CLI001", "NOM=Ana Carolina", "ANI=0315", "OBS=De manha", "U01=20261130"), drSalesman, srv_database, "9", out sMsg), sMsg);
 
         CrmBEContacto objCnt = Erp.CRM.Contactos.Registos["0000A1B2C3D4E-5F6G-7H8I-9J0K10000000"];
         Assert.Equal("CLI001Ana Carol", objCnt["Contacto"]);
@@ -64,6 +65,7 @@ public class cPrimaveraTests : cTeste
         Assert.Equal(new object[] { "OBSERVACOES", "De manha" }, new[] { "Resumo", "Descricao" }.Select(s => objCnt.get_LinhasNota().Single()[s]));
         Assert.Equal("CLI001", objCnt.get_LinhasEntidade().Single()["Entidade"]);
         Assert.True(Erp.CRM.TiposContacto.Existe("MSS"));
+        Assert.Equal(new DateTime(2026, 11, 30), pCampo(objCnt, "CDU_DataAbertura"));
     }
 
     [Fact]

@@ -11,7 +11,7 @@ using SQLiteUtils;
 public abstract class cTeste
 {
     public const string sCLI = "TIP=C COD ACL DTC HRC CVD PAI NOM NM2 MOR LOC CPT TEL FAX TLM NCT PRC=1 TDC=0 ZON OBS REQ EML U01 U02";
-    public const string sCNT = "CID CLI NOM TEL TLM FAX EML ANI CRG HOB OBS";
+    public const string sCNT = "CID CLI NOM TEL TLM FAX EML ANI CRG HOB OBS U01";
     public const string sAGD = "PRS ACL=1|A DSC STP=AGD-20261212090000-01 TIP CLI DTI HRI DTF HRF OBS STS";
 
     protected readonly DataRow drSalesman;
