@@ -86,7 +86,7 @@ namespace MSSPrimavera9
 
             // Prospects are skipped and reported as success when CFGNaoIntegraProspects is "1", so
             // the caller treats them as integrated.
-            if (dtCLI["CLITIP"].ToString() == "P" && cDatabase.pGetParValue("CFGNaoIntegraProspects").ToString() == "1")
+            if (dtCLI["CLITIP"].ToString() == "P" && cDatabase.pGetParValue("CFGNaoIntegraProspects") == "1")
                 return true;
 
             Interop.GcpBE900.GcpBECliente objCli = null;
@@ -143,7 +143,7 @@ namespace MSSPrimavera9
                     objCli.set_Telefone2(ref sID);
                     sID = dtCLI["CLINCT"].ToString();
                     objCli.set_NumContribuinte(ref sID);
-                    sID = cStrings.sysExtractString(dtCLI["CLIACL"].ToString(), 12, cStrings.sMSSSEPACL).Replace(cStrings.sMSSETX.ToString(), "").ToString();
+                    sID = cStrings.sysExtractString(dtCLI["CLIACL"].ToString(), 12, cStrings.sMSSSEPACL).Replace(cStrings.sMSSETX.ToString(), "");
                     objCli.set_EnderecoWeb(ref sID);
 
                     // CLIPRC counts from 1 and the ERP price line counts from 0. Example: 1 → 0, 3
@@ -234,7 +234,7 @@ namespace MSSPrimavera9
                     objex.set_Pais(ref sID);
                     sID = dtCLI["CLINCT"].ToString();
                     objex.set_NumContrib(ref sID);
-                    sID = cStrings.sysExtractString(dtCLI["CLIACL"].ToString(), 12, cStrings.sMSSSEPACL).Replace(cStrings.sMSSETX.ToString(), "").ToString();
+                    sID = cStrings.sysExtractString(dtCLI["CLIACL"].ToString(), 12, cStrings.sMSSSEPACL).Replace(cStrings.sMSSETX.ToString(), "");
                     objex.set_EnderecoWeb(ref sID);
                     sID = dtCLI["CLIZON"].ToString();
                     if (sID != null && sID != "")
@@ -585,7 +585,7 @@ namespace MSSPrimavera9
                 objCli.set_NumContribuinte(ref sID);
                 var fTDCF =  float.Parse(dtCLI["CLITDC"].ToString());
                 objCli.set_Desconto(ref fTDCF);
-                sID = cStrings.sysExtractString(dtCLI["CLIACL"].ToString(), 12, cStrings.sMSSSEPACL).Replace(cStrings.sMSSETX.ToString(), "").ToString();
+                sID = cStrings.sysExtractString(dtCLI["CLIACL"].ToString(), 12, cStrings.sMSSSEPACL).Replace(cStrings.sMSSETX.ToString(), "");
                 objCli.set_EnderecoWeb(ref sID);
 
                 Interop.StdBE900.StdBECampos objCpUser = (Interop.StdBE900.StdBECampos)Activator.CreateInstance(Type.GetTypeFromCLSID(new Guid("85053DDA-5A04-42DD-A8E9-6A5A68C8D593")));
