@@ -171,8 +171,7 @@ namespace MSSPrimavera9
                         objCli.set_SujeitoRecargo(true);
 
                     Interop.StdBE900.StdBECampos objCpUser = (Interop.StdBE900.StdBECampos)Activator.CreateInstance(Type.GetTypeFromCLSID(new Guid("85053DDA-5A04-42DD-A8E9-6A5A68C8D593")));
-                    Interop.StdBE900.StdBECampos objCpUserDef = (Interop.StdBE900.StdBECampos)Activator.CreateInstance(Type.GetTypeFromCLSID(new Guid("85053DDA-5A04-42DD-A8E9-6A5A68C8D593")));
-                    objCpUserDef = objCli.get_CamposUtil();
+                    Interop.StdBE900.StdBECampos objCpUserDef = objCli.get_CamposUtil();
                     // Custom fields are applied only when some were mapped. A non-empty sMsg after
                     // the mapping aborts the write and rolls back the transaction.
                     if (PreencheCamposUtilizador(dtCLI, ref objCpUser, objCpUserDef, "CLI", srv_database, sMSSProductVersion, out sMsg))
@@ -372,8 +371,7 @@ namespace MSSPrimavera9
                 if (!PrimaveraApp.CRM.Contactos.ExisteID(ref sContactID))
                 {
                     objCnt = (Interop.CrmBE900.CrmBEContacto)Activator.CreateInstance(Type.GetTypeFromCLSID(new Guid("3F7AB66D-600A-4F36-994D-A3E1ECCB644C")));
-                    string sName = "";
-                    sName = dtCNT["CNTCLI"].ToString();
+                    string sName = dtCNT["CNTCLI"].ToString();
                     // The contact code is CNTCLI followed by CNTNOM, cut to 15 characters by
                     // shortening the name part. Example: a 6-char client and a 12-char name (18
                     // total) keep only 9 name characters.
@@ -403,7 +401,6 @@ namespace MSSPrimavera9
                 if (dtCNT["CNTANI"].ToString().Length == 4)
                 {
                     System.DateTime dtAni = objCnt.get_DataNascimento();
-                    bool bAplicaAni = true;
                     int iAno = dtAni.Year;
                     if (iAno < 1900)
                         iAno = System.DateTime.Now.Year;
@@ -470,8 +467,7 @@ namespace MSSPrimavera9
                 objCnt.set_LinhasNota(objLNots);
 
                 Interop.StdBE900.StdBECampos objCpUser = (Interop.StdBE900.StdBECampos)Activator.CreateInstance(Type.GetTypeFromCLSID(new Guid("85053DDA-5A04-42DD-A8E9-6A5A68C8D593")));
-                Interop.StdBE900.StdBECampos objCpUserDef = (Interop.StdBE900.StdBECampos)Activator.CreateInstance(Type.GetTypeFromCLSID(new Guid("85053DDA-5A04-42DD-A8E9-6A5A68C8D593")));
-                objCpUserDef = objCnt.get_CamposUtil();
+                Interop.StdBE900.StdBECampos objCpUserDef = objCnt.get_CamposUtil();
                 if (PreencheCamposUtilizador(dtCNT, ref objCpUser, objCpUserDef, "CNT", srv_database, sMSSProductVersion,out sMsg))
                 {
                     if (objCpUser.NumItens > 0)
@@ -811,12 +807,8 @@ namespace MSSPrimavera9
         public static string pGetPerguntaValue(string sCod, int iNrPergunta, System.Data.DataTable dtMVD, int iTerminal)
         {
             System.Data.DataRow[] dr = dtMVD.Select("MVDCOD = '" + sCod + "' AND MVDLIN = " + iNrPergunta.ToString(), "MVDLIN");
-            System.Data.DataRow r = null;
             if (dr.Length > 0)
-            {
-                r = dr[0];
-                return r["MVDLBP"].ToString();
-            }
+                return dr[0]["MVDLBP"].ToString();
             else
                 return "";
         }
@@ -824,12 +816,8 @@ namespace MSSPrimavera9
         public static string pGetVisitaValue(string sCod, System.Data.DataTable dtMTV, int iTerminal)
         {
             System.Data.DataRow[] dr = dtMTV.Select("MTVCOD = '" + sCod + "'");
-            System.Data.DataRow r = null;
             if (dr.Length > 0)
-            {
-                r = dr[0];
-                return r["MTVDSC"].ToString();
-            }
+                return dr[0]["MTVDSC"].ToString();
             else
                 return "";
         }
@@ -852,8 +840,7 @@ namespace MSSPrimavera9
 
                     string sFilial = PrimaveraApp.Comercial.Filiais.CodigoFilial;
                     string sDocType = sLIQField;
-                    string sSerie;
-                    sSerie = PrimaveraApp.Comercial.Series.DaSerieDefeito("M", sDocType, DateTime.Now);
+                    string sSerie = PrimaveraApp.Comercial.Series.DaSerieDefeito("M", sDocType, DateTime.Now);
                     // The next number is read without reserving it and then reduced by one before
                     // it is set on the document.
                     int nNumero = PrimaveraApp.Comercial.Series.ProximoNumero("M", sDocType, sSerie, false);
@@ -916,7 +903,6 @@ namespace MSSPrimavera9
                 sMsg = ex.Message;
                 PrimaveraApp.DesfazTransaccao();
             }
-            finally { }
 
             return sMsg == "";
         }
@@ -1048,7 +1034,6 @@ namespace MSSPrimavera9
         {
             sMsg = "";
             bool bTransaccao = false;
-            string sOperacao = "";
 
             Interop.CrmBE900.CrmBEActividade objActv = null;
             Interop.CrmBE900.CrmBETipoActividade objTpActv = null;
