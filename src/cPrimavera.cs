@@ -637,8 +637,8 @@ namespace MSSPrimavera9
                     PrimaveraApp.CRM.TiposActividade.Actualiza(objTpActv);
                 }
                 objTpActv = PrimaveraApp.CRM.TiposActividade.Edita(dtRTV["RTVTPV"].ToString());
-                string actividadeID = objTpActv.get_ID();
-                objActv.set_IDTipoActividade(ref actividadeID);
+                string sIDTipoActividade = objTpActv.get_ID();
+                objActv.set_IDTipoActividade(ref sIDTipoActividade);
                 objActv.set_Resumo(objTpActv.get_Descricao());
                 string sUsr = drCurrentSalesman[1].ToString();
                 objActv.set_Utilizador(ref sUsr);
@@ -1065,7 +1065,7 @@ namespace MSSPrimavera9
                 {
                     PrimaveraApp.IniciaTransaccao();
                     bTransaccao = true;
-                    // Flag "A" in RTVACL position 2 creates a new activity. Any other value edits
+                    // Flag "A" in AGDACL position 2 creates a new activity. Any other value edits
                     // the activity whose ID is AGDSTP, and a null result skips the update.
                     if (cStrings.sysExtractString(dtAGD["AGDACL"].ToString(), 2, cStrings.sMSSSEPACL) == "A")
                     {
@@ -1077,8 +1077,8 @@ namespace MSSPrimavera9
                         objTpActv = PrimaveraApp.CRM.TiposActividade.Edita(sNTActERP);
                         if (objTpActv != null)
                         {
-                            string Act = objTpActv.get_ID();
-                            objActv.set_IDTipoActividade(ref Act);
+                            string sIDTipoActividade = objTpActv.get_ID();
+                            objActv.set_IDTipoActividade(ref sIDTipoActividade);
                         }
                         objActv.set_Resumo(dtAGD["AGDDSC"].ToString());
 
@@ -1169,8 +1169,8 @@ namespace MSSPrimavera9
                             objTpActv = PrimaveraApp.CRM.TiposActividade.Edita(sNTActERP);
                             if (objTpActv != null)
                             {
-                                string Act = objTpActv.get_ID();
-                                objActv.set_IDTipoActividade(ref Act);
+                                string sIDTipoActividade = objTpActv.get_ID();
+                                objActv.set_IDTipoActividade(ref sIDTipoActividade);
                             }
                             objActv.set_Resumo(dtAGD["AGDDSC"].ToString());
 
