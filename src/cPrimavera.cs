@@ -542,7 +542,7 @@ namespace MSSPrimavera9
         {
             sMsg = "";
 
-            Interop.GcpBE900.GcpBEFornecedor objCli = null;
+            Interop.GcpBE900.GcpBEFornecedor objForn = null;
 
             try
             {
@@ -553,48 +553,48 @@ namespace MSSPrimavera9
                 if (sID.Substring(0, 2).ToUpper() == "F.") sID = sID.Substring(2, sID.Length - 2);
                 if (!PrimaveraApp.Comercial.Fornecedores.Existe(sID))
                 {
-                    objCli = (Interop.GcpBE900.GcpBEFornecedor)Activator.CreateInstance(Type.GetTypeFromCLSID(new Guid("6DB88A8B-33E8-4FF8-A4AD-F300C0591F39")));
-                    objCli.set_Fornecedor(ref sID);
+                    objForn = (Interop.GcpBE900.GcpBEFornecedor)Activator.CreateInstance(Type.GetTypeFromCLSID(new Guid("6DB88A8B-33E8-4FF8-A4AD-F300C0591F39")));
+                    objForn.set_Fornecedor(ref sID);
                 }
                 else
-                    objCli = PrimaveraApp.Comercial.Fornecedores.Edita(sID);
+                    objForn = PrimaveraApp.Comercial.Fornecedores.Edita(sID);
                 sID = dtCLI["CLICVD"].ToString();
-                objCli.set_CondPag(ref sID);
+                objForn.set_CondPag(ref sID);
                 sID = dtCLI["CLIPAI"].ToString();
-                objCli.set_Pais(ref sID);
+                objForn.set_Pais(ref sID);
                 sID = PrimaveraApp.Contexto.MoedaBase;
-                objCli.set_Moeda(ref sID);
+                objForn.set_Moeda(ref sID);
                 sID = dtCLI["CLINOM"].ToString();
-                objCli.set_Nome(ref sID);
+                objForn.set_Nome(ref sID);
                 sID = dtCLI["CLIMOR"].ToString();
-                objCli.set_Morada(ref sID);
+                objForn.set_Morada(ref sID);
                 sID = dtCLI["CLILOC"].ToString();
-                objCli.set_Localidade(ref sID);
-                objCli.set_LocalidadeCodigoPostal(ref sID);
+                objForn.set_Localidade(ref sID);
+                objForn.set_LocalidadeCodigoPostal(ref sID);
                 sID = dtCLI["CLICPT"].ToString();
-                objCli.set_CodigoPostal(ref sID);
+                objForn.set_CodigoPostal(ref sID);
                 sID = dtCLI["CLITEL"].ToString();
-                objCli.set_Telefone(ref sID);
+                objForn.set_Telefone(ref sID);
                 sID = dtCLI["CLIFAX"].ToString();
-                objCli.set_Fax(ref sID);
+                objForn.set_Fax(ref sID);
                 sID = dtCLI["CLINCT"].ToString();
-                objCli.set_NumContribuinte(ref sID);
+                objForn.set_NumContribuinte(ref sID);
                 var fTDCF =  float.Parse(dtCLI["CLITDC"].ToString());
-                objCli.set_Desconto(ref fTDCF);
+                objForn.set_Desconto(ref fTDCF);
                 sID = cStrings.sysExtractString(dtCLI["CLIACL"].ToString(), 12, cStrings.sMSSSEPACL).Replace(cStrings.sMSSETX.ToString(), "");
-                objCli.set_EnderecoWeb(ref sID);
+                objForn.set_EnderecoWeb(ref sID);
 
                 Interop.StdBE900.StdBECampos objCpUser = (Interop.StdBE900.StdBECampos)Activator.CreateInstance(Type.GetTypeFromCLSID(new Guid("85053DDA-5A04-42DD-A8E9-6A5A68C8D593")));
-                Interop.StdBE900.StdBECampos objCpUserDef = objCli.get_CamposUtil();
+                Interop.StdBE900.StdBECampos objCpUserDef = objForn.get_CamposUtil();
                 if (PreencheCamposUtilizador(dtCLI, ref objCpUser, objCpUserDef, "CLI", srv_database, sMSSProductVersion, out sMsg))
                 {
                     if (objCpUser.NumItens > 0)
-                        objCli.set_CamposUtil(ref objCpUser);
+                        objForn.set_CamposUtil(ref objCpUser);
                 }
                 if (sMsg != "")
                     throw new Exception(sMsg);
 
-                PrimaveraApp.Comercial.Fornecedores.Actualiza(objCli);
+                PrimaveraApp.Comercial.Fornecedores.Actualiza(objForn);
                 PrimaveraApp.TerminaTransaccao();
                 sMsg = "";
             }
@@ -605,7 +605,7 @@ namespace MSSPrimavera9
             }
             finally
             {
-                objCli = null;
+                objForn = null;
             }
 
             return sMsg == "";
